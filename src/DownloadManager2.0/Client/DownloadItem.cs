@@ -392,7 +392,7 @@ namespace SyteVia.DownloadManager.Client
 					statusLabel.ForeColor = Color.Red;
 					progressBar.Value = progressBar.Minimum;
 					progressBar.Style = ProgressBarStyle.Continuous;
-					string exceptionMessage = Download.DownloadException.Message;
+					string exceptionMessage = Download.DownloadException?.Message ?? statusLabel.Text;
 					int index = -1;
 					if (!exceptionMessage.StartsWith("The remote server returned an error", StringComparison.InvariantCultureIgnoreCase))
 					{

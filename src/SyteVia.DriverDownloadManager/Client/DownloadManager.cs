@@ -209,7 +209,7 @@ namespace SyteVia.DownloadManager.Client
                 {
                     try
                     {
-                        validateResult = GetDriversForFreeService().ValidateDownloadCount(GetConfiguredApiKey(), GetComputerInfo().UserToken, GetComputerInfo().MachineToken, downloadTask.ActiveDownload().DriverGuid);
+                        validateResult = GetDriverServiceClient().ValidateDownloadCount(GetConfiguredApiKey(), GetComputerInfo().UserToken, GetComputerInfo().MachineToken, downloadTask.ActiveDownload.DriverGuid);
                         if (validateResult)
                         {
                             errorShown = false;
@@ -247,8 +247,8 @@ namespace SyteVia.DownloadManager.Client
                 exceptionProperties = new ExtendedPropertyCollection();
                 if (downloadTask != null)
                 {
-                    exceptionProperties.Add("Download URL", downloadTask.ActiveDownload().DownloadURI);
-                    exceptionProperties.Add("Driver GUID", downloadTask.ActiveDownload().DriverGuid.ToString());
+                    exceptionProperties.Add("Download URL", downloadTask.ActiveDownload.DownloadURI);
+                    exceptionProperties.Add("Driver GUID", downloadTask.ActiveDownload.DriverGuid.ToString());
                 }
 
                 ExceptionUtility.HandleException(lastException, sceenName, exceptionProperties);

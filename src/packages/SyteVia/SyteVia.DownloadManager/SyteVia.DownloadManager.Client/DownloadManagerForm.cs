@@ -4,19 +4,12 @@ using System.Diagnostics;
 using System.Windows.Forms;
 
 using SelroRex;
-using SelroRex.APIService;
-using SelroRex.Common;
-using SelroRex.Communication;
-using SelroRex.DataStorage;
 using SelroRex.Exceptions;
 using SelroRex.Services.Events;
-using SelroRex.VirtualComputers;
 
-using SyteVia.API.ClientData.Security;
 using SyteVia.Common;
 using SyteVia.Common.Communication;
 using SyteVia.DownloadManager.Library;
-using SyteVia.DownloadManager.UIComponents;
 using SyteVia.DriverDetective.ExceptionLogging.CustomExceptions;
 
 namespace SyteVia.DownloadManager.Client
