@@ -122,6 +122,7 @@ namespace SyteVia.DownloadManager.Client
                         if (fileDownload.Status == FileDownloadStatuses.Cancelled)
                         {
                             fileDownload.Status = FileDownloadStatuses.Queued;
+                            FindItem(fileDownload)?.Resume();
                             changed = true;
                         }
                         continue;

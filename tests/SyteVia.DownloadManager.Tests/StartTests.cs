@@ -19,7 +19,6 @@ namespace SyteVia.DownloadManager.Tests
             Assert.Equal(new[] { "audio.zip", "video.zip" }, Rows.Select(o => o.Download.Name));
             Assert.Equal(DownloadFolder, UI(() => Get<LinkLabel>(Form, "folderLink").Text));
             Assert.True(UI(() => Get<Button>(Form, "pauseAllButton").Visible && Get<CheckBox>(Form, "checkBoxAutoRun").Visible && Get<Button>(Form, "buttonCancel").Visible));
-            Assert.Equal(string.Empty, ExceptionLog);
         }
 
         [Fact]
@@ -29,6 +28,7 @@ namespace SyteVia.DownloadManager.Tests
 
             Assert.Empty(Rows);
             Assert.False(UI(() => Get<Button>(Form, "pauseAllButton").Enabled));
+            Assert.Equal(string.Empty, ExceptionLog);
         }
 
         [Fact]

@@ -28,7 +28,7 @@ namespace SyteVia.DownloadManager.Client
         {
             base.OnEnabledChanged(e);
 
-            if (!Enabled)
+            if (!Enabled && GetUpdateManager().HasUpdate)
             {
                 ProcessFinishedDownloads();
                 isInitialized = true;

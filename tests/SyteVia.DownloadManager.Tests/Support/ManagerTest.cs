@@ -28,6 +28,13 @@ namespace SyteVia.DownloadManager.Tests.Support
         protected readonly TestServer Server = new TestServer();
         protected AppStart App;
 
+        protected void SetSimultaneousDownloads(int count)
+        {
+            DmUserSettings settings = Settings;
+            settings.DownloadSettings.SimultaneousDownloads = count;
+            settings.Save();
+        }
+
         protected ManagerTest()
         {
             Directory.CreateDirectory(Home);
@@ -48,7 +55,7 @@ namespace SyteVia.DownloadManager.Tests.Support
 
         protected DownloadManagerForm Form
         {
-            get { return App.MainForm; }
+            get { return App != null ? App.MainForm : Application.OpenForms.OfType<DownloadManagerForm>().FirstOrDefault(); }
         }
 
         protected string DownloadFolder
@@ -68,14 +75,30 @@ namespace SyteVia.DownloadManager.Tests.Support
         /// <summary>Starts the manager with the command line and waits until its start sequence has run.</summary>
         protected void Start(params string[] commandLine)
         {
+            Launch(commandLine);
+            WaitStarted();
+        }
+
+        protected void Launch(params string[] commandLine)
+        {
             App = new AppStart();
             App.Run(commandLine);
+        }
+
+        protected void WaitStarted()
+        {
             WaitUntil(() => Form != null && Form.IsHandleCreated && UI(() => Get<object>(Form, "RefreshTimer") != null));
         }
 
         protected static FileDownloadEx Driver(int sequence, string name, string url)
         {
             return new FileDownloadEx { Name = name, DriverGuid = Guid.NewGuid(), DownloadURI = url, Sequence = sequence };
+        }
+
+        /// <summary>Writes the driver catalogue: one driver a line, GUID|name|size|description|URL.</summary>
+        protected static void WriteCatalogue(params string[] lines)
+        {
+            System.IO.File.WriteAllLines(Path.Combine(ProgramFolder, "DriverCatalog.txt"), lines);
         }
 
         protected static string WriteLaunchFile(string folder, string registrationKey, params Guid[] driverGuids)
@@ -104,6 +127,16 @@ namespace SyteVia.DownloadManager.Tests.Support
         protected string StatusText(DownloadItem row)
         {
             return UI(() => Get<Label>(row, "statusLabel").Text);
+        }
+
+        protected string StatusTip(DownloadItem row)
+        {
+            return UI(() => Get<ToolTip>(row, "toolTip").GetToolTip(Get<Label>(row, "statusLabel")));
+        }
+
+        protected void SaveList(params FileDownloadEx[] files)
+        {
+            DmHelper.SaveDownloadManagerFiles(files.ToList());
         }
 
         protected static T Get<T>(object target, string name)
@@ -139,16 +172,17 @@ namespace SyteVia.DownloadManager.Tests.Support
 
         public void Dispose()
         {
-            if (Form != null && !Form.IsDisposed)
+            DownloadManagerForm form = Form;
+            if (form != null && !form.IsDisposed)
             {
                 try
                 {
-                    Form.Invoke(new Action(Form.ShutdownClient));
+                    form.Invoke(new Action(form.ShutdownClient));
                 }
                 catch (Exception ex) when (ex is ObjectDisposedException || ex is InvalidOperationException)
                 {
                 }
-                WaitUntil(() => Form.IsDisposed);
+                WaitUntil(() => form.IsDisposed);
             }
             Server.Dispose();
             DriverServiceClientRetry.AllowDownloads = false;
