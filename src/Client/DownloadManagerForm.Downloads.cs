@@ -17,9 +17,12 @@ namespace SyteVia.DownloadManager.Client
         /// </summary>
         private const int RefreshInterval = 30000;
 
-        protected override void OnLoad(EventArgs e)
+        /// <summary>
+        /// The start sequence runs once the window shows, when calls from other threads are marshalled to it.
+        /// </summary>
+        protected override void OnShown(EventArgs e)
         {
-            base.OnLoad(e);
+            base.OnShown(e);
 
             checkBoxAutoRun.Checked = GetUserSettings().CloseOnComplete;
             folderLink.Text = GetUserSettings().DownloadSettings.DownloadLocation;

@@ -155,6 +155,17 @@ namespace SyteVia.DownloadManager.Tests.Support
             return UI(() => Call(target, name, arguments));
         }
 
+        /// <summary>Clicks without waiting, for a click that opens a dialog.</summary>
+        protected void ClickLater(object target, string name, params object[] arguments)
+        {
+            Form.BeginInvoke(new Action(() => Call(target, name, arguments)));
+        }
+
+        protected List<DownloadTask> ActiveDownloads
+        {
+            get { return UI(() => Get<List<DownloadTask>>(Form, "ActiveDownloads").ToList()); }
+        }
+
         protected static void WaitUntil(Func<bool> condition, int milliseconds = 20000)
         {
             Assert.True(SpinWait.SpinUntil(() => { Thread.Sleep(20); return condition(); }, milliseconds), "timed out");
