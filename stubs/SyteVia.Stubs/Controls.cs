@@ -97,6 +97,7 @@ namespace SyteVia.Common.Windows.UI.Controls
         {
             BorderStyle = BorderStyle.FixedSingle;
             TextAlign = ContentAlignment.MiddleCenter;
+            UseMnemonic = false;
         }
 
         public Size AdvertisementSize
