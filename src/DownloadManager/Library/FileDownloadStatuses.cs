@@ -1,3 +1,5 @@
+using System.Xml.Serialization;
+
 namespace SyteVia.DownloadManager.Library
 {
     public enum FileDownloadStatuses
@@ -10,13 +12,13 @@ namespace SyteVia.DownloadManager.Library
         Canceled,
         Error,
 
-        // Older names of the same states.
-        Pending = Waiting,
-        Queued = Waiting,
-        Completed = Complete,
-        Cancelled = Canceled,
-        Removed = Canceled,
-        Failed = Stopped,
-        Unsuccessful = Error
+        // Older names of the same states; the saved list keeps the names above.
+        [XmlIgnore] Pending = Waiting,
+        [XmlIgnore] Queued = Waiting,
+        [XmlIgnore] Completed = Complete,
+        [XmlIgnore] Cancelled = Canceled,
+        [XmlIgnore] Removed = Canceled,
+        [XmlIgnore] Failed = Stopped,
+        [XmlIgnore] Unsuccessful = Error
     }
 }

@@ -197,6 +197,14 @@ namespace SyteVia.DownloadManager.Tests.Support
             }
             Server.Dispose();
             DriverServiceClientRetry.AllowDownloads = false;
+            try
+            {
+                Directory.Delete(Home, true);
+            }
+            catch (IOException)
+            {
+                // A download that was stopped may still be closing its file.
+            }
         }
     }
 }
