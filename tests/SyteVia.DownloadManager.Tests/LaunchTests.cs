@@ -71,7 +71,7 @@ namespace SyteVia.DownloadManager.Tests
             FileDownloadEx cancelled = Driver(0, "Audio driver.zip", Server.Url("audio"));
             cancelled.DriverGuid = Audio;
             cancelled.Status = FileDownloadStatuses.Canceled;
-            DmHelper.SaveDownloadManagerFiles(new List<FileDownloadEx> { cancelled });
+            SaveList(cancelled);
 
             Start(WriteLaunchFile(Home, Key, Audio));
 

@@ -12,7 +12,7 @@ namespace SyteVia.DownloadManager.Tests
         [Fact]
         public void StartListsTheSavedDownloads()
         {
-            DmHelper.SaveDownloadManagerFiles(new List<FileDownloadEx> { Driver(0, "audio.zip", Server.Url("a")), Driver(1, "video.zip", Server.Url("v")) });
+            SaveList(Driver(0, "audio.zip", Server.Url("a")), Driver(1, "video.zip", Server.Url("v")));
 
             Start();
 
