@@ -113,13 +113,13 @@ namespace SyteVia.DownloadManager.Tests
         {
             FileDownloadEx first = Driver(0, "first.zip", Server.Url("first"));
             FileDownloadEx second = Driver(1, "second.zip", Server.Url("second"));
-            DmHelper.SaveDownloadManagerFiles(new List<FileDownloadEx> { first });
+            DmHelper.SaveDownloadManagerFiles(new List<FileDownloadEx> { first, second });
 
-            DmHelper.AddDownloadManagerFiles(new List<FileDownloadEx> { second });
-            Assert.Equal(new[] { "first.zip", "second.zip" }, DmHelper.GetDownloadManagerFiles().Select(o => o.Name));
+            DmHelper.AddDownloadManagerFiles(new List<FileDownloadEx> { Driver(0, "third.zip", Server.Url("third")) });
+            Assert.Equal(new[] { "first.zip", "second.zip", "third.zip" }, DmHelper.GetDownloadManagerFiles().Select(o => o.Name));
 
             DmHelper.RemoveDownloadManagerFile(first);
-            FileDownloadEx left = DmHelper.GetDownloadManagerFiles().Single();
+            FileDownloadEx left = DmHelper.GetDownloadManagerFiles().First();
             Assert.Equal(second.DriverGuid, left.DriverGuid);
             Assert.Equal(0, left.Sequence);
         }

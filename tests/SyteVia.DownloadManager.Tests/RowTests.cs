@@ -37,6 +37,7 @@ namespace SyteVia.DownloadManager.Tests
 
             Assert.Equal(FileDownloadStatuses.Waiting, row.Download.Status);
             WaitUntil(() => Server.Count("held.zip") == 2 && ActiveDownloads.Count == 1);
+            WaitUntil(() => row.Download.Status == FileDownloadStatuses.Downloading);
             Server.Release.Set();
             WaitUntil(() => row.Download.Status == FileDownloadStatuses.Complete);
         }

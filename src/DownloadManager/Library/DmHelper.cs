@@ -32,7 +32,7 @@ namespace SyteVia.DownloadManager.Library
                 if (!File.Exists(path))
                     return new List<FileDownloadEx>();
 
-                return SortFileDownloads(SerializationBase.Load<List<FileDownloadEx>>(path));
+                return SortFileDownloads(SerializationBase.Load<List<FileDownloadEx>>(path)) ?? new List<FileDownloadEx>();
             }
         }
 
@@ -49,6 +49,7 @@ namespace SyteVia.DownloadManager.Library
             lock (syncLock)
             {
                 List<FileDownloadEx> saved = GetDownloadManagerFiles();
+                files.ForEach(o => o.Sequence += saved.Count);
                 saved.AddRange(files);
                 SaveDownloadManagerFiles(saved);
             }

@@ -148,6 +148,8 @@ namespace SyteVia.DownloadManager.Client
 					this.Download.Status = FileDownloadStatuses.Downloading;
 					this.IsProcessing = true;
 				}
+				else if (this.Download.Status == FileDownloadStatuses.Waiting)
+					this.Download.Status = FileDownloadStatuses.Downloading;
 
 				if (this.Download.Status != FileDownloadStatuses.Downloading)
 					return;
