@@ -30,7 +30,7 @@ namespace SyteVia.DownloadManager.Client
 
             if (!Enabled && GetUpdateManager().HasUpdate)
             {
-                ProcessFinishedDownloads();
+                StopAllDownloads();
                 isInitialized = true;
                 return;
             }
@@ -38,7 +38,7 @@ namespace SyteVia.DownloadManager.Client
             if (!isInitialized)
                 return;
 
-            RefreshFileList(false);
+            ResumeDownloads(false);
         }
 
         private void OnDownloaderProgressChanged(object obj, DownloaderProgressChangedEventArgs e)
@@ -69,7 +69,7 @@ namespace SyteVia.DownloadManager.Client
             }
         }
 
-        private void HandleDownloadRequested(object sender, EventArgs e)
+        private void HandleMoveUp(object sender, EventArgs e)
         {
             try
             {
@@ -81,7 +81,7 @@ namespace SyteVia.DownloadManager.Client
             }
         }
 
-        private void HandleDownloadRemoved(object sender, EventArgs e)
+        private void HandleMoveDown(object sender, EventArgs e)
         {
             try
             {
@@ -111,7 +111,7 @@ namespace SyteVia.DownloadManager.Client
                 }
 
                 RefreshDownloads();
-                StartDownloadThread();
+                StartDownloads();
             }
             catch (Exception downloaderException)
             {
@@ -132,7 +132,7 @@ namespace SyteVia.DownloadManager.Client
                 }
 
                 RefreshDownloads();
-                StartDownloadThread();
+                StartDownloads();
             }
             catch (Exception downloaderException)
             {
@@ -145,7 +145,7 @@ namespace SyteVia.DownloadManager.Client
             try
             {
                 RefreshDownloads();
-                StartDownloadThread();
+                StartDownloads();
             }
             catch (Exception downloaderException)
             {
@@ -182,7 +182,7 @@ namespace SyteVia.DownloadManager.Client
 
         private void ValidateDownload(object sender, CancelEventArgs e)
         {
-            string sceenName = "Client";
+            string screenName = "Client";
             bool validateResult;
             ExtendedPropertyCollection exceptionProperties;
             Exception lastException;
@@ -217,7 +217,7 @@ namespace SyteVia.DownloadManager.Client
                         else
                         {
                             lastException = new Exception("Pre-download validation failed at the server.");
-                            sceenName = "Other";
+                            screenName = "Other";
                         }
                     }
                     catch (FaultException<ExceptionDetail> faultExceptionDetail)
@@ -251,7 +251,7 @@ namespace SyteVia.DownloadManager.Client
                     exceptionProperties.Add("Driver GUID", downloadTask.ActiveDownload.DriverGuid.ToString());
                 }
 
-                ExceptionUtility.HandleException(lastException, sceenName, exceptionProperties);
+                ExceptionUtility.HandleException(lastException, screenName, exceptionProperties);
 
                 throw lastException;
             }
@@ -428,11 +428,11 @@ namespace SyteVia.DownloadManager.Client
             }
         }
 
-        private void UpdateAdvertiserLayout(bool AShowAdvertisement)
+        private void UpdateAdvertiserLayout(bool showAdvertisement)
         {
             try
             {
-                if (GetAdsEnabled() && AShowAdvertisement && advertiserAvailable)
+                if (GetAdsEnabled() && showAdvertisement && advertiserAvailable)
                 {
                     innerPanel.Height = advertiser.Top - innerPanel.Top - 6;
                     advertiser.Visible = true;

@@ -30,7 +30,7 @@ namespace SyteVia.DownloadManager.Client
             Reload();
             LaunchDownloads(GetLaunchParms(), true);
             LaunchUpdater();
-            StartDownloadThread();
+            StartDownloads();
 
             RefreshTimer = new TimerHelper(RefreshInterval, RefreshActiveDownloads);
             RefreshTimer.Start();
@@ -41,7 +41,7 @@ namespace SyteVia.DownloadManager.Client
         /// <summary>
         /// Starts the waiting downloads in list order, up to the simultaneous downloads allowed.
         /// </summary>
-        private void StartDownloadThread()
+        private void StartDownloads()
         {
             if (IsShuttingDown())
                 return;
@@ -104,7 +104,7 @@ namespace SyteVia.DownloadManager.Client
 
             task.Item.OnDownloadCompleted(e);
             RefreshDownloads();
-            StartDownloadThread();
+            StartDownloads();
         }
 
         private int CountInProgressDownloads()
@@ -122,7 +122,7 @@ namespace SyteVia.DownloadManager.Client
         /// <summary>
         /// Closes the manager when the user asked for it and no download is waiting or running.
         /// </summary>
-        private void ShouldWaitForDownloads()
+        private void CloseIfDownloadsComplete()
         {
             if (CountInProgressDownloads() == 0 && GetUserSettings().CloseOnComplete)
                 ShutdownClient();
@@ -145,7 +145,7 @@ namespace SyteVia.DownloadManager.Client
 
         private void UpdateRowPositions()
         {
-            List<DownloadItem> rows = customFlowLayoutPanel1.Controls.OfType<DownloadItem>().ToList();
+            List<DownloadItem> rows = downloadItemsPanel.Controls.OfType<DownloadItem>().ToList();
             for (int i = 0; i < rows.Count; i++)
             {
                 rows[i].CanMoveUp = i > 0;
@@ -155,7 +155,7 @@ namespace SyteVia.DownloadManager.Client
 
         private int GetRowsHeight()
         {
-            return customFlowLayoutPanel1.Controls.OfType<DownloadItem>().Sum(o => o.Height + o.Margin.Vertical);
+            return downloadItemsPanel.Controls.OfType<DownloadItem>().Sum(o => o.Height + o.Margin.Vertical);
         }
 
         /// <summary>

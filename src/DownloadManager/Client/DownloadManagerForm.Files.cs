@@ -19,7 +19,7 @@ namespace SyteVia.DownloadManager.Client
 
             lock (itemLock)
             {
-                customFlowLayoutPanel1.SuspendLayout();
+                downloadItemsPanel.SuspendLayout();
                 try
                 {
                     foreach (FileDownloadEx fileDownload in files)
@@ -39,11 +39,11 @@ namespace SyteVia.DownloadManager.Client
                     UpdateRowPositions();
                     UpdatePauseButton();
 
-                    customFlowLayoutPanel1.Height = GetRowsHeight();
+                    downloadItemsPanel.Height = GetRowsHeight();
                 }
                 finally
                 {
-                    customFlowLayoutPanel1.ResumeLayout();
+                    downloadItemsPanel.ResumeLayout();
                 }
                 lastCheck = DateTime.Now;
             }
@@ -72,15 +72,15 @@ namespace SyteVia.DownloadManager.Client
                         downloadItems.Remove(item);
                 }
 
-                customFlowLayoutPanel1.SuspendLayout();
+                downloadItemsPanel.SuspendLayout();
                 try
                 {
-                    customFlowLayoutPanel1.Controls.Remove(item);
-                    customFlowLayoutPanel1.Height = GetRowsHeight();
+                    downloadItemsPanel.Controls.Remove(item);
+                    downloadItemsPanel.Height = GetRowsHeight();
                 }
                 finally
                 {
-                    customFlowLayoutPanel1.ResumeLayout();
+                    downloadItemsPanel.ResumeLayout();
                 }
                 UpdateRowPositions();
             }

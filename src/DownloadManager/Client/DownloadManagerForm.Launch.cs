@@ -15,11 +15,11 @@ namespace SyteVia.DownloadManager.Client
 {
     public partial class DownloadManagerForm : Form
     {
-        public void RefreshFileList(bool includeCancelled)
+        public void ResumeDownloads(bool includeCancelled)
         {
             if (InvokeRequired)
             {
-                Invoke(new MethodInvoker(() => RefreshFileList(includeCancelled)));
+                Invoke(new MethodInvoker(() => ResumeDownloads(includeCancelled)));
                 return;
             }
 
@@ -202,11 +202,11 @@ namespace SyteVia.DownloadManager.Client
 
                 if (InvokeRequired)
                 {
-                    Invoke(new MethodInvoker(StartDownloadThread));
+                    Invoke(new MethodInvoker(StartDownloads));
                 }
                 else
                 {
-                    StartDownloadThread();
+                    StartDownloads();
                 }
             }
         }
@@ -288,7 +288,7 @@ namespace SyteVia.DownloadManager.Client
             lock (itemLock)
             {
                 var deadControlCollector = new List<Control>();
-                foreach (Control ctrl in customFlowLayoutPanel1.Controls)
+                foreach (Control ctrl in downloadItemsPanel.Controls)
                 {
                     if (ctrl is DownloadItem)
                     {
@@ -296,19 +296,19 @@ namespace SyteVia.DownloadManager.Client
                     }
                 }
 
-                customFlowLayoutPanel1.SuspendLayout();
+                downloadItemsPanel.SuspendLayout();
                 try
                 {
                     foreach (var deadControl in deadControlCollector)
                     {
-                        customFlowLayoutPanel1.Controls.Remove(deadControl);
+                        downloadItemsPanel.Controls.Remove(deadControl);
                     }
 
-                    customFlowLayoutPanel1.Height = GetRowsHeight();
+                    downloadItemsPanel.Height = GetRowsHeight();
                 }
                 finally
                 {
-                    customFlowLayoutPanel1.ResumeLayout();
+                    downloadItemsPanel.ResumeLayout();
                 }
             }
         }
@@ -321,8 +321,8 @@ namespace SyteVia.DownloadManager.Client
             var newPanel = new DownloadItem(GetUserSettings(), downloadFile);
             newPanel.Visible = true;
 
-            newPanel.MoveUp += HandleDownloadRequested;
-            newPanel.MoveDown += HandleDownloadRemoved;
+            newPanel.MoveUp += HandleMoveUp;
+            newPanel.MoveDown += HandleMoveDown;
             newPanel.Cancelled += HandleDownloadCancelled;
             newPanel.Suspended += HandleDownloadStopped;
             newPanel.Resumed += HandleListChanged;
@@ -354,20 +354,20 @@ namespace SyteVia.DownloadManager.Client
                     downloadItems.Add(fileDownloadPanel);
                 }
 
-                if (customFlowLayoutPanel1 != null && !customFlowLayoutPanel1.Controls.Contains(fileDownloadPanel))
+                if (downloadItemsPanel != null && !downloadItemsPanel.Controls.Contains(fileDownloadPanel))
                 {
-                    customFlowLayoutPanel1.SuspendLayout();
+                    downloadItemsPanel.SuspendLayout();
                     try
                     {
                         fileDownloadPanel.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
                         fileDownloadPanel.Width = bottomPanel.Width - 20;
 
-                        customFlowLayoutPanel1.Controls.Add(fileDownloadPanel);
-                        customFlowLayoutPanel1.Height = GetRowsHeight();
+                        downloadItemsPanel.Controls.Add(fileDownloadPanel);
+                        downloadItemsPanel.Height = GetRowsHeight();
                     }
                     finally
                     {
-                        customFlowLayoutPanel1.ResumeLayout();
+                        downloadItemsPanel.ResumeLayout();
                     }
                 }
 

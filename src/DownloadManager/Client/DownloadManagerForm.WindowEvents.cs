@@ -37,7 +37,7 @@ namespace SyteVia.DownloadManager.Client
 					}
 
 					RefreshDownloads();
-					ShouldWaitForDownloads();
+					CloseIfDownloadsComplete();
 				}
 			}
 			catch (Exception ex)
@@ -46,12 +46,12 @@ namespace SyteVia.DownloadManager.Client
 			}
 		}
 
-		private void UpdateView(object sender, EventArgs e)
+		private void OnCancelClicked(object sender, EventArgs e)
 		{
 			ShutdownClient();
 		}
 
-		private void CheckPendingDownloads(object sender, EventArgs e)
+		private void OnPauseAllClicked(object sender, EventArgs e)
 		{
 			lock (stateLock)
 			{
@@ -60,11 +60,11 @@ namespace SyteVia.DownloadManager.Client
 					bool hasInProgress = CountInProgressDownloads() > 0;
 					if (hasInProgress)
 					{
-						ProcessFinishedDownloads();
+						StopAllDownloads();
 					}
 					else
 					{
-						RefreshFileList(true);
+						ResumeDownloads(true);
 					}
 				}
 			}

@@ -34,7 +34,7 @@ namespace SyteVia.DownloadManager.Client
         private SelroRex.Services.SelroRexService selroRexService;
         private SyteVia.DownloadManager.Communication.ClientRetryManager retryManager;
         private SyteVia.Common.Windows.ClientUpdate.UpdateManager updateManager;
-        private SyteVia.Common.Communication.ClientRetryManager retryManager2;
+        private SyteVia.Common.Communication.ClientRetryManager updateRetryManager;
         private DmUserSettings userSettings;
         private LaunchParms launchParms;
         private bool paused;
@@ -48,7 +48,7 @@ namespace SyteVia.DownloadManager.Client
         private CustomPanel mainPanel;
         private CustomPanel innerPanel;
         private CustomPanel bottomPanel;
-        private CustomFlowLayoutPanel customFlowLayoutPanel1;
+        private CustomFlowLayoutPanel downloadItemsPanel;
         private Button buttonCancel;
         private NotifyIcon trayIcon;
         private Button buttonRetry;
@@ -201,7 +201,7 @@ namespace SyteVia.DownloadManager.Client
         {
             if (updateManager == null)
             {
-                updateManager = new SyteVia.Common.Windows.ClientUpdate.UpdateManager(this.GetConfig(), this.GetRetryManager());
+                updateManager = new SyteVia.Common.Windows.ClientUpdate.UpdateManager(this.GetConfig(), this.GetUpdateRetryManager());
                 updateManager.Retry += new SyteVia.Common.Communication.RetryEventHandler(this.OnDownloadRetry);
                 updateManager.UpdateFound += new EventHandler(this.ResetLayout);
             }
@@ -209,12 +209,12 @@ namespace SyteVia.DownloadManager.Client
             return updateManager;
         }
 
-        private SyteVia.Common.Communication.ClientRetryManager GetRetryManager()
+        private SyteVia.Common.Communication.ClientRetryManager GetUpdateRetryManager()
         {
-            if (retryManager2 == null)
-                retryManager2 = new SyteVia.Common.Communication.ClientRetryManager(GetDistributorName(), GetProductName());
+            if (updateRetryManager == null)
+                updateRetryManager = new SyteVia.Common.Communication.ClientRetryManager(GetDistributorName(), GetProductName());
 
-            return retryManager2;
+            return updateRetryManager;
         }
 
         /// <summary>
@@ -351,11 +351,11 @@ namespace SyteVia.DownloadManager.Client
         /// <summary>
         /// Pauses every download that is not finished or ignored.
         /// </summary>
-        public void ProcessPendingDownloads()
+        public void PauseAllDownloads()
         {
             if(this.InvokeRequired)
             {
-                this.Invoke(new MethodInvoker(ProcessPendingDownloads));
+                this.Invoke(new MethodInvoker(PauseAllDownloads));
                 return;
             }
 
@@ -386,11 +386,11 @@ namespace SyteVia.DownloadManager.Client
         /// <summary>
         /// Stops every download that is not finished or ignored.
         /// </summary>
-        public void ProcessFinishedDownloads()
+        public void StopAllDownloads()
         {
             if (this.InvokeRequired)
             {
-                this.Invoke(new MethodInvoker(ProcessFinishedDownloads));
+                this.Invoke(new MethodInvoker(StopAllDownloads));
                 return;
             }
 
@@ -420,7 +420,7 @@ namespace SyteVia.DownloadManager.Client
 
         public void ResetUpdateState()
         {
-            this.RefreshFileList(false);
+            this.ResumeDownloads(false);
         }
     }
 }

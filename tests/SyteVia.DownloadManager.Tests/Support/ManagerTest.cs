@@ -121,7 +121,7 @@ namespace SyteVia.DownloadManager.Tests.Support
 
         protected List<DownloadItem> Rows
         {
-            get { return UI(() => Get<Control>(Form, "customFlowLayoutPanel1").Controls.OfType<DownloadItem>().ToList()); }
+            get { return UI(() => Get<Control>(Form, "downloadItemsPanel").Controls.OfType<DownloadItem>().ToList()); }
         }
 
         protected string StatusText(DownloadItem row)

@@ -194,7 +194,7 @@ namespace SyteVia.DownloadManager.Client.Ipc
             {
                 MainForm.GetUserSettings().PausedForUpdate = false;
                 MainForm.GetUserSettings().Save();
-                MainForm.RefreshFileList(false);
+                MainForm.ResumeDownloads(false);
             }
 
             #endregion Run on Existing App Instance
