@@ -4,7 +4,6 @@ using System.Configuration;
 using System.ServiceModel;
 using System.Windows.Forms;
 
-using SyteVia.API.Configuration;
 using SyteVia.DownloadManager.Library;
 using SyteVia.Common;
 using SyteVia.Common.FileDownloader;
@@ -410,7 +409,7 @@ namespace SyteVia.DownloadManager.Client
                     return;
 
                 uriString = String.Format("{0}?h={1}&w={2}&k={3}&apiKey={4}&userToken={5}&machineToken={6}", uriString,
-                    advertiser.AdvertisementSize.Height.ToString(), advertiser.AdvertisementSize.Width.ToString(), "dm", ((APIConfig)DMConfig.Instance).APIKey.ToString(),
+                    advertiser.AdvertisementSize.Height.ToString(), advertiser.AdvertisementSize.Width.ToString(), "dm", DMConfig.Instance.APIKey.ToString(),
                     GetComputerInfo().UserToken, GetComputerInfo().MachineToken);
 
                 currentUri = new Uri(uriString);
@@ -418,7 +417,7 @@ namespace SyteVia.DownloadManager.Client
                 if (advertiser.AdvertisementUri != currentUri)
                     advertiser.AdvertisementUri = new Uri(uriString);
                 else
-                    ((Control)advertiser).Refresh();
+                    advertiser.Refresh();
 
                 advertiserAvailable = true;
             }

@@ -88,7 +88,7 @@ namespace SyteVia.DownloadManager.Client
 				return;
 			}
 
-			((RetryManager)GetDownloadRetryManager()).AutoRetryAndShowMessage(e);
+			GetDownloadRetryManager().AutoRetryAndShowMessage(e);
 		}
 
 		private void ResetLayout(object sender, EventArgs e)
@@ -119,7 +119,7 @@ namespace SyteVia.DownloadManager.Client
 		{
 			if (GetDownloadRetryManager() != null)
 			{
-				((RetryManager)GetDownloadRetryManager()).AutoRetryAndShowMessage(e);
+				GetDownloadRetryManager().AutoRetryAndShowMessage(e);
 			}
 		}
 

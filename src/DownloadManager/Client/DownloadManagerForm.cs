@@ -119,7 +119,7 @@ namespace SyteVia.DownloadManager.Client
         public bool GetAdsEnabled()
         {
             if (!adsEnabled.HasValue)
-                adsEnabled = SafeValue.Bool(System.Configuration.ConfigurationSettings.AppSettings["ShowAds"]);
+                adsEnabled = SafeValue.Bool(ConfigurationManager.AppSettings["ShowAds"]);
 
             return adsEnabled.Value;
         }
